@@ -157,7 +157,7 @@ public static class Kit
         Vector3 u = a1 - a0, v = b1 - b0, w = a0 - b0;
         float a = Vector3.Dot(u, u), b = Vector3.Dot(u, v), c = Vector3.Dot(v, v), d = Vector3.Dot(u, w), e = Vector3.Dot(v, w);
         float denominator = a * c - b * b;
-        bool parallel = denominator < 1E-06f * a * c;
+        bool parallel = denominator <= 1E-06f * a * c;
         onA = a0 + u * (parallel ? 0f : (b * e - c * d) / denominator);
         onB = b0 + v * (parallel ? e / c : (a * e - b * d) / denominator);
     }
