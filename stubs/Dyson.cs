@@ -27,7 +27,6 @@ public class UIDysonPanel
     {
         Select,
         Node,
-        Frame,
     }
 
     public EBrushMode brushMode = EBrushMode.Node;

@@ -14,9 +14,9 @@ namespace HarmonyLib
 
         extension(Harmony)
         {
-            public static Harmony CreateAndPatchAll(Assembly assembly, string harmonyInstanceId = null)
+            public static Harmony CreateAndPatchAll(Assembly assembly)
             {
-                var harmony = new Harmony(harmonyInstanceId ?? "harmony-auto-" + System.Guid.NewGuid());
+                var harmony = new Harmony("harmony-auto-" + System.Guid.NewGuid());
                 harmony.PatchAll(assembly);
                 var lengthen = new HarmonyMethod(typeof(HarmonyX), nameof(LongBranches)) { priority = Priority.First };
                 foreach (var method in harmony.GetPatchedMethods().ToList())

@@ -1,13 +1,12 @@
 using UnityEngine;
 using Xunit;
+using static BuildAnywhere.Tests.World;
 
 namespace BuildAnywhere.Tests;
 
 public class InserterTests
 {
     readonly PlayerAction_Build build = World.New();
-
-    static Vector3 At(float x, float z) => new(x, 200f, z);
 
     static void Near(Vector3 expected, Vector3 actual) => Assert.True(Vector3.Distance(expected, actual) < 0.05f, $"{actual} is not {expected}");
 

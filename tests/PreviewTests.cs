@@ -1,13 +1,12 @@
 using UnityEngine;
 using Xunit;
+using static BuildAnywhere.Tests.World;
 
 namespace BuildAnywhere.Tests;
 
 public class PreviewTests
 {
     readonly PlayerAction_Build build = World.New();
-
-    static Vector3 At(float x, float z) => new(x, 200f, z);
 
     static float[] Zs(PlayerAction_Build build) => build.buildPreviews.Select(preview => preview.lpos.z).ToArray();
 

@@ -13,6 +13,9 @@ public static class World
 
     static World() => PluginLoader.Load(Path.Combine(AppContext.BaseDirectory, "BuildAnywhere.dll"), _ => { });
 
+    // The point at x, z on the planet's ground near its north pole.
+    public static Vector3 At(float x, float z) => new(x, 200f, z);
+
     // A build action on a fresh planet of radius 200, the cursor valid, nothing in hand.
     public static PlayerAction_Build New()
     {
@@ -22,6 +25,8 @@ public static class World
         Input.mousePosition = Vector3.zero;
         Array.Clear(Input.mouseButtonDown);
         UIBlockZone.blocked = false;
+        UICursor.cursor = default;
+        UIRealtimeTip.text = null;
         UIRoot.instance = new UIRoot();
         GameMain.history = new GameHistoryData();
         GameMain.gameScenario = new GameScenarioLogic();
