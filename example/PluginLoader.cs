@@ -3,7 +3,7 @@ using BepInEx;
 
 namespace BuildAnywhere.Example;
 
-// Loads plugins as BepInEx does: each [BepInPlugin] class of the assembly is created and its Awake called, as Unity does.
+// Loads plugins as BepInEx does: each [BepInPlugin] class of the assembly is created and its Awake, public or not, called if it has one, as Unity does.
 public static class PluginLoader
 {
     public static void Load(string path, Action<BepInPlugin> found)
@@ -15,7 +15,7 @@ public static class PluginLoader
                 continue;
             found(info);
             object plugin = Activator.CreateInstance(type);
-            type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(plugin, null);
+            type.GetMethod("Awake", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(plugin, null);
         }
     }
 }

@@ -1,3 +1,5 @@
+using BepInEx;
+using BuildAnywhere.Example;
 using HarmonyLib;
 using UnityEngine;
 using Xunit;
@@ -20,6 +22,21 @@ public class PluginTests
             .Where(method => Harmony.GetPatchInfo(method).Owners.Count > 0)
             .Select(method => $"{method.DeclaringType.Name}.{method.Name}");
         Assert.Equal(expected.Order(), patched.Order());
+    }
+
+    [BepInPlugin("test.public", "PublicAwake", "1")]
+    public class PublicAwake { public static bool awoken; public void Awake() => awoken = true; }
+
+    [BepInPlugin("test.none", "NoAwake", "1")]
+    public class NoAwake { }
+
+    [Fact]
+    public void LoadingCallsAPublicAwakeAndPassesAPluginWithout()
+    {
+        var found = new List<string>();
+        PluginLoader.Load(typeof(PluginTests).Assembly.Location, info => found.Add(info.GUID));
+        Assert.Equal(["test.none", "test.public"], found.Order());
+        Assert.True(PublicAwake.awoken);
     }
 
     [Fact]
