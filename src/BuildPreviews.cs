@@ -12,7 +12,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 	public static bool Prefix(PlayerAction_Build __instance)
 	{
 		PlayerAction_Build playerAction_Build = __instance;
-		CommandState cmd = ((PlayerAction)playerAction_Build).controller.cmd;
+		CommandState cmd = playerAction_Build.controller.cmd;
 		playerAction_Build.waitConfirm = false;
 		bool inserterTipShown = false;
 		bool beltTipShown = false;
@@ -31,8 +31,8 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 					playerAction_Build.reformSize = 10;
 				}
 
-				delta = playerAction_Build.reformCenterPoint - ((PlayerAction)playerAction_Build).player.position;
-				if (delta.sqrMagnitude > ((PlayerAction)playerAction_Build).player.mecha.buildArea * ((PlayerAction)playerAction_Build).player.mecha.buildArea)
+				delta = playerAction_Build.reformCenterPoint - playerAction_Build.player.position;
+				if (delta.sqrMagnitude > playerAction_Build.player.mecha.buildArea * playerAction_Build.player.mecha.buildArea)
 				{
 					if (!VFInput.onGUI)
 					{
@@ -67,7 +67,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 						sizeChanged = true;
 					}
 
-					float reformRadius = 0.99094594f * (float)playerAction_Build.reformSize;
+					float reformRadius = 0.99094594f * playerAction_Build.reformSize;
 					int sandCost = playerAction_Build.factory.ComputeFlattenTerrainReform(playerAction_Build.reformPoints, playerAction_Build.reformCenterPoint, reformRadius, playerAction_Build.reformPointsCount);
 					if (playerAction_Build.cursorValid && !VFInput.onGUI)
 					{
@@ -99,14 +99,14 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 								playerAction_Build.inReformOperation = true;
 								if (playerAction_Build.reformChangedPoint.x != playerAction_Build.reformCenterPoint.x || playerAction_Build.reformChangedPoint.y != playerAction_Build.reformCenterPoint.y || playerAction_Build.reformChangedPoint.z != playerAction_Build.reformCenterPoint.z || sizeChanged)
 								{
-									if (playerAction_Build.handItem.BuildMode == 4 && ((PlayerAction)playerAction_Build).player.package.GetItemCount(((Proto)playerAction_Build.handItem).ID) + ((PlayerAction)playerAction_Build).player.inhandItemCount >= playerAction_Build.reformPointsCount)
+									if (playerAction_Build.handItem.BuildMode == 4 && playerAction_Build.player.package.GetItemCount(playerAction_Build.handItem.ID) + playerAction_Build.player.inhandItemCount >= playerAction_Build.reformPointsCount)
 									{
-										int remainingSand = ((PlayerAction)playerAction_Build).player.sandCount - sandCost;
+										int remainingSand = playerAction_Build.player.sandCount - sandCost;
 										if (remainingSand >= 0)
 										{
 											playerAction_Build.factory.FlattenTerrainReform(playerAction_Build.reformCenterPoint, reformRadius, playerAction_Build.reformSize, playerAction_Build.veinBuried);
 											VFAudio.Create("reform-terrain", null, playerAction_Build.reformCenterPoint);
-											((PlayerAction)playerAction_Build).player.SetSandCount(remainingSand);
+											playerAction_Build.player.SetSandCount(remainingSand);
 											int areaCount = playerAction_Build.reformSize * playerAction_Build.reformSize;
 											for (int i = 0; i < areaCount; i++)
 											{
@@ -125,17 +125,17 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 											}
 
 											int itemsToTake = playerAction_Build.reformPointsCount;
-											if (((PlayerAction)playerAction_Build).player.inhandItemCount > 0)
+											if (playerAction_Build.player.inhandItemCount > 0)
 											{
-												int handUsed = ((playerAction_Build.reformPointsCount < ((PlayerAction)playerAction_Build).player.inhandItemCount) ? playerAction_Build.reformPointsCount : ((PlayerAction)playerAction_Build).player.inhandItemCount);
-												((PlayerAction)playerAction_Build).player.UseHandItems(handUsed);
+												int handUsed = ((playerAction_Build.reformPointsCount < playerAction_Build.player.inhandItemCount) ? playerAction_Build.reformPointsCount : playerAction_Build.player.inhandItemCount);
+												playerAction_Build.player.UseHandItems(handUsed);
 												itemsToTake -= handUsed;
 											}
 
-											int itemId = ((Proto)playerAction_Build.handItem).ID;
+											int itemId = playerAction_Build.handItem.ID;
 											consumeRegister[itemId] += playerAction_Build.reformPointsCount;
-											((PlayerAction)playerAction_Build).player.package.TakeTailItems(ref itemId, ref itemsToTake, takeIfNotEnough: false);
-											GameMain.gameScenario.NotifyOnBuild(((PlayerAction)playerAction_Build).player.planetId, ((Proto)playerAction_Build.handItem).ID);
+											playerAction_Build.player.package.TakeTailItems(ref itemId, ref itemsToTake, takeIfNotEnough: false);
+											GameMain.gameScenario.NotifyOnBuild(playerAction_Build.player.planetId, playerAction_Build.handItem.ID);
 										}
 										else if (justPressed)
 										{
@@ -220,7 +220,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 				}
 
 				playerAction_Build.multiLevelCovering = false;
-				if (playerAction_Build.handPrefabDesc.multiLevel && playerAction_Build.GetObjectProtoId(playerAction_Build.castObjId) == ((Proto)playerAction_Build.handItem).ID)
+				if (playerAction_Build.handPrefabDesc.multiLevel && playerAction_Build.GetObjectProtoId(playerAction_Build.castObjId) == playerAction_Build.handItem.ID)
 				{
 					playerAction_Build.multiLevelCovering = true;
 				}
@@ -234,9 +234,9 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 				else
 				{
 					Vector3 previewPosition = playerAction_Build.cursorTarget;
-					if (((PlayerAction)playerAction_Build).player.planetData.type == EPlanetType.Gas)
+					if (playerAction_Build.player.planetData.type == EPlanetType.Gas)
 					{
-						previewPosition += previewPosition.normalized * ((PlayerAction)playerAction_Build).player.planetData.realRadius * 0.025f;
+						previewPosition += previewPosition.normalized * playerAction_Build.player.planetData.realRadius * 0.025f;
 					}
 
 					playerAction_Build.previewPose.position = previewPosition;
@@ -337,7 +337,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 						playerAction_Build.startTarget = playerAction_Build.cursorTarget;
 						playerAction_Build.snappedPointCount = 0;
 						playerAction_Build.keepSectionInfo = true;
-						((PlayerAction)playerAction_Build).controller.cmd.stage = 1;
+						playerAction_Build.controller.cmd.stage = 1;
 					}
 				}
 
@@ -372,7 +372,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 								Pose objectPose = playerAction_Build.GetObjectPose(playerAction_Build.startObjId);
 								bool isVeinMiner = prefabDesc.minerType == EMinerType.Vein;
 								bool isStation = prefabDesc.isStation;
-								float heightOffset = (float)playerAction_Build.altitude * 1.3333333f + playerAction_Build.factory.planet.realRadius + 0.2f - playerAction_Build.startTarget.magnitude;
+								float heightOffset = playerAction_Build.altitude * 1.3333333f + playerAction_Build.factory.planet.realRadius + 0.2f - playerAction_Build.startTarget.magnitude;
 								float bestScore = -0.9f;
 								for (int i = 0; i < localGates.Length; i++)
 								{
@@ -432,7 +432,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 							if (playerAction_Build.castObjId != 0 && castGates.Length != 0)
 							{
 								Pose objectPose = playerAction_Build.GetObjectPose(playerAction_Build.castObjId);
-								float heightOffset = (float)playerAction_Build.altitude * 1.3333333f + playerAction_Build.factory.planet.realRadius + 0.2f - playerAction_Build.cursorTarget.magnitude;
+								float heightOffset = playerAction_Build.altitude * 1.3333333f + playerAction_Build.factory.planet.realRadius + 0.2f - playerAction_Build.cursorTarget.magnitude;
 								float bestScore = 0f;
 								for (int k = 0; k < castGates.Length; k++)
 								{
@@ -678,7 +678,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 							int startProtoId = playerAction_Build.GetObjectProtoId(playerAction_Build.startObjId);
 							playerAction_Build.buildPreviews[0].coverObjId = playerAction_Build.startObjId;
 							playerAction_Build.buildPreviews[0].ignoreCollider = true;
-							playerAction_Build.buildPreviews[0].willCover = startProtoId != ((Proto)playerAction_Build.buildPreviews[0].item).ID;
+							playerAction_Build.buildPreviews[0].willCover = startProtoId != playerAction_Build.buildPreviews[0].item.ID;
 						}
 
 						if (castIsBelt)
@@ -686,7 +686,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 							int castProtoId = playerAction_Build.GetObjectProtoId(playerAction_Build.castObjId);
 							playerAction_Build.buildPreviews[lastIndex].coverObjId = playerAction_Build.castObjId;
 							playerAction_Build.buildPreviews[lastIndex].ignoreCollider = true;
-							playerAction_Build.buildPreviews[lastIndex].willCover = castProtoId != ((Proto)playerAction_Build.buildPreviews[lastIndex].item).ID;
+							playerAction_Build.buildPreviews[lastIndex].willCover = castProtoId != playerAction_Build.buildPreviews[lastIndex].item.ID;
 							if (playerAction_Build.buildPreviews.Count > 1)
 							{
 								if (playerAction_Build.castObjId > 0)
@@ -770,7 +770,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 							playerAction_Build.startObjId = playerAction_Build.castObjId;
 							playerAction_Build.startTarget = playerAction_Build.cursorTarget;
 							playerAction_Build.keepSectionInfo = true;
-							((PlayerAction)playerAction_Build).controller.cmd.stage = 1;
+							playerAction_Build.controller.cmd.stage = 1;
 							VFAudio.Create("build-start", null, playerAction_Build.castObjPos);
 						}
 
