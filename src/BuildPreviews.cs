@@ -16,7 +16,6 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 		playerAction_Build.waitConfirm = false;
 		bool inserterTipShown = false;
 		bool beltTipShown = false;
-		Vector3 delta;
 		if (playerAction_Build.handPrefabDesc == null)
 		{
 			if (cmd.mode == 4)
@@ -31,8 +30,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 					playerAction_Build.reformSize = 10;
 				}
 
-				delta = playerAction_Build.reformCenterPoint - playerAction_Build.player.position;
-				if (delta.sqrMagnitude > playerAction_Build.player.mecha.buildArea * playerAction_Build.player.mecha.buildArea)
+				if ((playerAction_Build.reformCenterPoint - playerAction_Build.player.position).sqrMagnitude > playerAction_Build.player.mecha.buildArea * playerAction_Build.player.mecha.buildArea)
 				{
 					if (!VFInput.onGUI)
 					{
@@ -379,8 +377,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 									Vector3 gatePos = objectPose.position + objectPose.rotation * localGates[i].position;
 									Vector3 gateForward = objectPose.rotation * localGates[i].forward;
 									Vector3 gateOut = gatePos + gateForward * (isVeinMiner ? 1.6f : 2f);
-									delta = gateOut - objectPose.position;
-									Vector3 gateDirection = delta.normalized;
+									Vector3 gateDirection = (gateOut - objectPose.position).normalized;
 									float heightScore = 0.25f - Mathf.Abs((heightOffset - localGates[i].position.y) * 0.25f);
 									float score = Vector3.Dot(dragDirection.normalized, gateDirection) + heightScore;
 									if (score > bestScore)
@@ -407,8 +404,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 										{
 											for (int j = 1; j < playerAction_Build.snappedPointCount; j++)
 											{
-												delta = playerAction_Build.snappedPoints[j] - startGatePos;
-												if (delta.magnitude >= 0.7f)
+												if ((playerAction_Build.snappedPoints[j] - startGatePos).magnitude >= 0.7f)
 												{
 													startPoint = playerAction_Build.snappedPoints[j];
 													break;
@@ -439,8 +435,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 									Vector3 gatePos = objectPose.position + objectPose.rotation * castGates[k].position;
 									Vector3 gateForward = objectPose.rotation * castGates[k].forward;
 									Vector3 gateOut = gatePos + gateForward * 2f;
-									delta = gateOut - objectPose.position;
-									Vector3 gateDirection = delta.normalized;
+									Vector3 gateDirection = (gateOut - objectPose.position).normalized;
 									float heightScore = 0.25f - Mathf.Abs((heightOffset - castGates[k].position.y) * 0.25f);
 									float score = Vector3.Dot(-dragDirection.normalized, gateDirection) + heightScore;
 									if (score > bestScore)
@@ -461,8 +456,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 									{
 										for (int l = 1; l < playerAction_Build.snappedPointCount; l++)
 										{
-											delta = playerAction_Build.snappedPoints[l] - castGatePos;
-											if (delta.magnitude >= 0.7f)
+											if ((playerAction_Build.snappedPoints[l] - castGatePos).magnitude >= 0.7f)
 											{
 												endPoint = playerAction_Build.snappedPoints[l];
 												break;
@@ -1080,8 +1074,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 								Assert.Positive(endBeltId);
 								BeltComponent endBelt = cargoTraffic.beltPool[endBeltId];
 								Assert.Positive(endBelt.segPathId);
-								int endSegPathId = endBelt.segPathId;
-								CargoPath endBeltPath = cargoTraffic.GetCargoPath(endSegPathId);
+								CargoPath endBeltPath = cargoTraffic.GetCargoPath(endBelt.segPathId);
 								Assert.NotNull(endBeltPath);
 								int endRangeBegin = endBelt.segIndex - 5;
 								int endRangeEnd = endBelt.segIndex + endBelt.segLength + 5;
@@ -1184,8 +1177,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 								Assert.Positive(startBeltId);
 								BeltComponent startBelt = cargoTraffic.beltPool[startBeltId];
 								Assert.Positive(startBelt.segPathId);
-								int startSegPathId = startBelt.segPathId;
-								CargoPath startBeltPath = cargoTraffic.GetCargoPath(startSegPathId);
+								CargoPath startBeltPath = cargoTraffic.GetCargoPath(startBelt.segPathId);
 								Assert.NotNull(startBeltPath);
 								int startRangeBegin = startBelt.segIndex - 5;
 								int startRangeEnd = startBelt.segIndex + startBelt.segLength + 5;
@@ -1308,8 +1300,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 								Assert.Positive(beltId);
 								BeltComponent belt = cargoTraffic.beltPool[beltId];
 								Assert.Positive(belt.segPathId);
-								int segPathId = belt.segPathId;
-								CargoPath beltPath = cargoTraffic.GetCargoPath(segPathId);
+								CargoPath beltPath = cargoTraffic.GetCargoPath(belt.segPathId);
 								Assert.NotNull(beltPath);
 								int rangeBegin = belt.segIndex - 5;
 								int rangeEnd = belt.segIndex + belt.segLength + 5;
@@ -1433,8 +1424,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 								Assert.Positive(beltId);
 								BeltComponent belt = cargoTraffic.beltPool[beltId];
 								Assert.Positive(belt.segPathId);
-								int segPathId = belt.segPathId;
-								CargoPath beltPath = cargoTraffic.GetCargoPath(segPathId);
+								CargoPath beltPath = cargoTraffic.GetCargoPath(belt.segPathId);
 								Assert.NotNull(beltPath);
 								int rangeBegin = belt.segIndex - 5;
 								int rangeEnd = belt.segIndex + belt.segLength + 5;
@@ -1574,12 +1564,9 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 						{
 							Vector3 rayStart = playerAction_Build.currMouseRay.origin;
 							Vector3 rayEnd = playerAction_Build.currMouseRay.origin + playerAction_Build.currMouseRay.direction * rayLength;
-							Vector3 startPosition = playerAction_Build.posePairs[pairIndex].startPose.position;
 							PlayerAction_Build.PosePair currentPair = playerAction_Build.posePairs[pairIndex];
-							Vector3 lineStart = startPosition + currentPair.startPose.up * 0.5f;
-							Vector3 endPosition = playerAction_Build.posePairs[pairIndex].endPose.position;
-							currentPair = playerAction_Build.posePairs[pairIndex];
-							Vector3 lineEnd = endPosition + currentPair.endPose.up * 0.5f;
+							Vector3 lineStart = currentPair.startPose.position + currentPair.startPose.up * 0.5f;
+							Vector3 lineEnd = currentPair.endPose.position + currentPair.endPose.up * 0.5f;
 							Vector3 span = lineEnd - lineStart;
 							lineStart -= span * 5f;
 							lineEnd += span * 5f;
@@ -1647,8 +1634,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 					UIInserterBuildTip inserterBuildTip = UIRoot.instance.uiGame.inserterBuildTip;
 					inserterBuildTip.tryFindFilter = playerAction_Build.copyFilterId;
 					UIRoot.instance.uiGame.OpenInserterBuildTip();
-					delta = inserterPreview.lpos2 - inserterPreview.lpos;
-					inserterBuildTip.direction = delta.normalized;
+					inserterBuildTip.direction = (inserterPreview.lpos2 - inserterPreview.lpos).normalized;
 					inserterBuildTip.output = false;
 					inserterBuildTip.input = false;
 					inserterBuildTip.desc = inserterPreview.desc;
