@@ -347,7 +347,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 				if (playerAction_Build.cursorValid)
 				{
 					playerAction_Build.waitConfirm = true;
-					Pose[] localGates = playerAction_Build.GetLocalGates(playerAction_Build.startObjId);
+					Pose[] startGates = playerAction_Build.GetLocalGates(playerAction_Build.startObjId);
 					Pose[] castGates = playerAction_Build.GetLocalGates(playerAction_Build.castObjId);
 					Vector3 startPoint = playerAction_Build.startTarget;
 					Vector3 endPoint = playerAction_Build.cursorTarget;
@@ -364,7 +364,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 					{
 						if (playerAction_Build.startObjId != playerAction_Build.castObjId)
 						{
-							if (playerAction_Build.startObjId != 0 && localGates.Length != 0)
+							if (playerAction_Build.startObjId != 0 && startGates.Length != 0)
 							{
 								PrefabDesc prefabDesc = playerAction_Build.GetPrefabDesc(playerAction_Build.startObjId);
 								Pose objectPose = playerAction_Build.GetObjectPose(playerAction_Build.startObjId);
@@ -372,13 +372,13 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 								bool isStation = prefabDesc.isStation;
 								float heightOffset = playerAction_Build.altitude * 1.3333333f + playerAction_Build.factory.planet.realRadius + 0.2f - playerAction_Build.startTarget.magnitude;
 								float bestScore = -0.9f;
-								for (int i = 0; i < localGates.Length; i++)
+								for (int i = 0; i < startGates.Length; i++)
 								{
-									Vector3 gatePos = objectPose.position + objectPose.rotation * localGates[i].position;
-									Vector3 gateForward = objectPose.rotation * localGates[i].forward;
+									Vector3 gatePos = objectPose.position + objectPose.rotation * startGates[i].position;
+									Vector3 gateForward = objectPose.rotation * startGates[i].forward;
 									Vector3 gateOut = gatePos + gateForward * (isVeinMiner ? 1.6f : 2f);
 									Vector3 gateDirection = (gateOut - objectPose.position).normalized;
-									float heightScore = 0.25f - Mathf.Abs((heightOffset - localGates[i].position.y) * 0.25f);
+									float heightScore = 0.25f - Mathf.Abs((heightOffset - startGates[i].position.y) * 0.25f);
 									float score = Vector3.Dot(dragDirection.normalized, gateDirection) + heightScore;
 									if (score > bestScore)
 									{
@@ -592,7 +592,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 								playerAction_Build.buildPreviews[1].ignoreCollider = true;
 								Pose startPose = playerAction_Build.GetObjectPose(playerAction_Build.startObjId);
 								Vector3 segment = playerAction_Build.buildPreviews[1].lpos - playerAction_Build.buildPreviews[0].lpos;
-								Vector3 gateForward = startPose.rotation * localGates[startGateIndex].forward;
+								Vector3 gateForward = startPose.rotation * startGates[startGateIndex].forward;
 								float maxAngle = (startIsSplitter ? 10.8f : 45f);
 								if (Vector3.Angle(segment, gateForward) > maxAngle)
 								{
@@ -604,7 +604,7 @@ public static class PlayerAction_Build_DetermineBuildPreviews_Patch
 							{
 								Pose startPose = playerAction_Build.GetObjectPose(playerAction_Build.startObjId);
 								Vector3 segment = playerAction_Build.buildPreviews[2].lpos - playerAction_Build.buildPreviews[1].lpos;
-								Vector3 gateForward = startPose.rotation * localGates[startGateIndex].forward;
+								Vector3 gateForward = startPose.rotation * startGates[startGateIndex].forward;
 								if (Vector3.Angle(segment, gateForward) > 80f)
 								{
 									playerAction_Build.buildPreviews[2].condition = EBuildCondition.BadDirection;
