@@ -127,25 +127,25 @@ namespace BuildAnywhere
                 node.lastCalcPos = Vector3.zero;
                 node.collideWithOtherNodes = false;
                 node.previewRenderer.sharedMaterial = node.previewWhiteMat;
-                UIDysonDrawingGrid obj0 = ((node.layer.gridMode > 0 && node.layer.gridMode < node.dysonPanel.drawingGrids.Length) ? node.dysonPanel.drawingGrids[node.layer.gridMode] : node.dysonPanel.drawingGrids[0]);
-                obj0.highlight = true;
+                UIDysonDrawingGrid layerGrid = ((node.layer.gridMode > 0 && node.layer.gridMode < node.dysonPanel.drawingGrids.Length) ? node.dysonPanel.drawingGrids[node.layer.gridMode] : node.dysonPanel.drawingGrids[0]);
+                layerGrid.highlight = true;
                 return false;
             }
             UICursor.SetCursor(ECursor.Brush);
             UIDysonDrawingGrid[] drawingGrids = node.dysonPanel.drawingGrids;
-            UIDysonDrawingGrid obj = ((node.layer.gridMode > 0 && node.layer.gridMode < drawingGrids.Length) ? drawingGrids[node.layer.gridMode] : drawingGrids[0]);
+            UIDysonDrawingGrid grid = ((node.layer.gridMode > 0 && node.layer.gridMode < drawingGrids.Length) ? drawingGrids[node.layer.gridMode] : drawingGrids[0]);
             Camera cam = node.dysonPanel.screenCamera;
             Vector3 localPosition = cam.transform.localPosition;
             Ray ray = cam.ScreenPointToRay(Input.mousePosition);
             Vector3 stepPosn = ray.GetPoint(localPosition.magnitude * 0.5f);
             Quaternion stepRotation = Quaternion.identity;
-            if (obj.RaySnap(ray, out var pos))
+            if (grid.RaySnap(ray, out var pos))
             {
                 // check if brush attempts to create node north of desired latitude
-                int latitude = Mathf.RoundToInt(Mathf.Asin(Mathf.Clamp01(Mathf.Abs(pos.y))) * 57.29578f);
-                int lat = Mathf.RoundToInt(GameMain.history.dysonNodeLatitude);
-                Vector3 vector = pos * node.layer.orbitRadius;
-                stepPosn = vector * 0.00025f;
+                int latitude = Mathf.RoundToInt(Mathf.Asin(Mathf.Clamp01(Mathf.Abs(pos.y))) * Mathf.Rad2Deg);
+                int maxLatitude = Mathf.RoundToInt(GameMain.history.dysonNodeLatitude);
+                Vector3 nodePos = pos * node.layer.orbitRadius;
+                stepPosn = nodePos * 0.00025f;
                 stepRotation = Maths.SphericalRotation(pos, 0f);
             
                 stepPosn = node.layer.currentRotation * stepPosn;
@@ -161,10 +161,10 @@ namespace BuildAnywhere
                     condition = 0;
                 }
 
-                if (latitude > lat)
+                if (latitude > maxLatitude)
                 {
                     condition = UIDysonBrush_Node.BuildCondition.NorthOfDesiredLatitude;
-                    obj.highlight = true;
+                    grid.highlight = true;
                 }
 
                 if (node.collideWithOtherNodes || condition != 0)
@@ -185,7 +185,7 @@ namespace BuildAnywhere
                 node.previewRenderer.sharedMaterial = ((node.collideWithOtherNodes || condition != 0) ? node.previewErrMat : node.previewOkMat);
                 if (Input.GetMouseButtonDown(0) && !node.collideWithOtherNodes && condition == 0)
                 {
-                    node.layer.NewDysonNode(node.nodeProtoId, vector);
+                    node.layer.NewDysonNode(node.nodeProtoId, nodePos);
                     GameMain.gameScenario.NotifyOnPlanDysonNode();
                     node.lastCalcPos = Vector3.zero;
                 }
@@ -196,7 +196,7 @@ namespace BuildAnywhere
                 node.collideWithOtherNodes = false;
                 node.previewRenderer.sharedMaterial = node.previewWhiteMat;
                 node.dysonPanel.ShowBrushCursorError("超出绘制范围");
-                obj.highlight = true;
+                grid.highlight = true;
             }
             node.preview.transform.position = stepPosn;
             node.preview.transform.rotation = stepRotation;
