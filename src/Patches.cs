@@ -205,11 +205,3 @@ namespace BuildAnywhere
         }
     }
 }
-
-internal class Module:Attribute
-{
-    public Module(string _)
-    {
-
-    }
-}
